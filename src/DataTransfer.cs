@@ -119,8 +119,8 @@ namespace TechnicLibraryManager
 
         /// <summary>
         /// Opening a SQLite connection does not read the file yet. Setting the same password again
-        /// forces the file to be read with the current key, so a wrong key or a non-database file
-        /// throws here and the method returns false.
+        /// and reading the schema force the file to be read with the current key, so a wrong key
+        /// or a non-database file throws here and the method returns false.
         /// </summary>
         internal bool VerifyPassword()
         {
@@ -137,6 +137,12 @@ namespace TechnicLibraryManager
             {
                 connection.Open();
                 connection.ChangePassword(Password);
+                // SQLite3 Multiple Ciphers skips a change to the same empty key without reading
+                // the file, so the schema is read as well.
+                using (var command = new System.Data.SQLite.SQLiteCommand("select count(*) from sqlite_master", connection))
+                {
+                    command.ExecuteScalar();
+                }
                 return true;
             }
             catch (Exception ex)
@@ -963,7 +969,7 @@ namespace TechnicLibraryManager
         /// Only layers that already exist are updated. Indexes missing locally are silently not
         /// added.
         /// </summary>
-        internal void UpdateSingleTechnicsData(int mapID, Dictionary<Object, Object> layers)
+        internal int UpdateSingleTechnicsData(int mapID, Dictionary<Object, Object> layers)
         {
             List<QueryWithParams> queryWithParams = new List<QueryWithParams>();
             foreach (var item in layers)
@@ -980,7 +986,7 @@ namespace TechnicLibraryManager
                 };
                 queryWithParams.Add(param);
             }
-            DBAccess.ExecuteSqlTran(queryWithParams);
+            return DBAccess.ExecuteSqlTran(queryWithParams);
         }
 
         internal int DeleteTechnics(params int[] ids)

@@ -267,7 +267,7 @@ namespace TechnicLibraryManager
                     JetType = LayerTechnicMap.JetType,
                     JetDiameter = LayerTechnicMap.JetDiameter,
                     Remark = LayerTechnicMap.Remark,
-                    TechnicInfo = string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}",
+                    TechnicInfo = string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}{7}",
                         LayerTechnicMap.LaserPower,
                         LayerTechnicMap.Material,
                         LayerTechnicMap.MaterialThickness,
@@ -317,13 +317,15 @@ namespace TechnicLibraryManager
 
                         Dictionary<Object, Object> layers = ExtractLayerParams(ds);
 
-                        // For a conflict, vm.MapID, which is the OID read from the backup file, is
-                        // used as the local OID. Only layers whose MapID and LayerIndex already
-                        // exist locally are updated, and no new layers are added.
+                        // For a conflict, the local technic with the same key fields is updated;
+                        // its OID may differ from vm.MapID, the OID read from the backup file.
+                        // Only layers whose MapID and LayerIndex already exist locally are
+                        // updated, and no new layers are added.
                         if (repeat)
                         {
-                            UpdateModifyTime(vm.MapID);
-                            UpdateSingleTechnicsData(vm.MapID, layers);
+                            var localMapID = GetMapID(ExtractTechnicInfo(vm));
+                            UpdateModifyTime(localMapID);
+                            UpdateSingleTechnicsData(localMapID, layers);
                         }
                         else
                         {

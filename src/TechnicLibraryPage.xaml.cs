@@ -958,8 +958,9 @@ namespace TechnicLibraryManager
             // Rebuilt from the rows currently in the grid, with every value checked, so the first
             // filter after a load keeps every row.
             this.originFilterLists.Clear();
-            // Starts at column index 2; earlier columns get no entry in the filter lists.
-            for (int index = 2; index < this.dgrdLayerTechnic.Columns.Count; index++)
+            // Starts at column index 1, the first column after the check box column; every
+            // column from there on has a filter button.
+            for (int index = 1; index < this.dgrdLayerTechnic.Columns.Count; index++)
             {
                 // The key is the column's binding path, which is also the ViewModel property that
                 // OnFilterApplied reads.
@@ -1043,8 +1044,8 @@ namespace TechnicLibraryManager
             ObservableCollection<FilterModel> updateDatasource = new ObservableCollection<FilterModel>();
             foreach (FilterModel model in currentDataGrid.Items)
             {
-                // OriginContent is not copied into the stored list.
-                updateDatasource.Add(new FilterModel { IsChecked = model.IsChecked, Content = model.Content });
+                // OriginContent is copied, not Content, so a blank entry still matches blank values.
+                updateDatasource.Add(new FilterModel { IsChecked = model.IsChecked, OriginContent = model.OriginContent });
             }
             this.originFilterLists[this.currentFilterPropertyName] = updateDatasource;
         }

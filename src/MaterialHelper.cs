@@ -36,13 +36,22 @@ namespace TechnicLibraryManager
         /// </summary>
         public static int MergeInfos(List<MaterialInfo> backupInfos)
         {
-            var infos = new List<MaterialInfo>();
-            ReadInfos(infos);
-            var added = backupInfos.Where(b => !infos.Any(i => i.MaterialName == b.MaterialName && i.MaterialShorthand == b.MaterialShorthand)).ToList();
+            return MergeList(FILE_NAME, backupInfos, (i, b) => i.MaterialName == b.MaterialName && i.MaterialShorthand == b.MaterialShorthand);
+        }
+
+        /// <summary>
+        /// Adds the backup entries that no entry of the file matches, saves, and returns how many
+        /// were added.
+        /// </summary>
+        internal static int MergeList<T>(string fileName, List<T> backupInfos, Func<T, T, bool> matches)
+        {
+            var infos = new List<T>();
+            ReadList(fileName, infos);
+            var added = backupInfos.Where(b => !infos.Any(i => matches(i, b))).ToList();
             if (added.Count > 0)
             {
                 infos.AddRange(added);
-                SaveInfos(infos);
+                SaveList(fileName, infos);
             }
             return added.Count;
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace TechnicLibraryManager
 {
@@ -24,15 +23,7 @@ namespace TechnicLibraryManager
         /// </summary>
         public static int MergeInfos(List<NozzleInfo> backupInfos)
         {
-            var infos = new List<NozzleInfo>();
-            ReadInfos(infos);
-            var added = backupInfos.Where(b => !infos.Any(i => i.NozzleType == b.NozzleType && i.NozzleDiameter == b.NozzleDiameter)).ToList();
-            if (added.Count > 0)
-            {
-                infos.AddRange(added);
-                MaterialHelper.SaveList(FILE_NAME, infos);
-            }
-            return added.Count;
+            return MaterialHelper.MergeList(FILE_NAME, backupInfos, (i, b) => i.NozzleType == b.NozzleType && i.NozzleDiameter == b.NozzleDiameter);
         }
     }
 }

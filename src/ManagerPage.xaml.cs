@@ -33,7 +33,7 @@ namespace TechnicLibraryManager
 
         private void TechnicLibraryPage_OnNewClick(object sender, RoutedEventArgs e)
         {
-            var writeTechnicInfoPage = new WriteTechnicInfoPage {Owner = this};
+            var writeTechnicInfoPage = new WriteTechnicInfoPage {Owner = this, Content = new TechnicInfoPage(gasInfos)};
             var ret = writeTechnicInfoPage.ShowDialog();
             if (!ret.HasValue || !ret.Value)
             {

@@ -24,7 +24,7 @@ namespace TechnicLibraryManager
         /// </summary>
         private static readonly DependencyProperty TriggerActionProperty = DependencyProperty.Register("TriggerAction", typeof(int), typeof(TechnicInfoPage), new PropertyMetadata(0));
         private static readonly DependencyProperty TechnicInfoProperty = DependencyProperty.Register("TechnicInfo", typeof(string), typeof(TechnicInfoPage));
-        private static readonly DependencyProperty RefreshRandomNumberProperty = DependencyProperty.Register("RefreshDataSourceRandomNumber", typeof(int), typeof(TechnicInfoPage), new PropertyMetadata(0, RefreshPage));
+        private static readonly DependencyProperty RefreshRandomNumberProperty = DependencyProperty.Register("RefreshRandomNumber", typeof(int), typeof(TechnicInfoPage), new PropertyMetadata(0, RefreshPage));
 
         private readonly string gasInfos = "Air-N2-O2";
         private List<string> gasList;
@@ -42,6 +42,8 @@ namespace TechnicLibraryManager
         public TechnicInfoPage(string gasInfos) : this()
         {
             this.gasInfos = gasInfos;
+            // InitializeComponent has already filled the gas list from the default.
+            UpdateGasInfos();
         }
 
         protected override void OnInitialized(EventArgs e)
@@ -187,6 +189,7 @@ namespace TechnicLibraryManager
                 return;
 
             SetCtrlDisplayInfo(technicInfoPage);
+            SetCtrlAvailability(technicInfoPage);
         }
 
         /// <summary>

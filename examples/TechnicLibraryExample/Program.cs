@@ -22,7 +22,14 @@ namespace TechnicLibraryExample
             DataTransfer.GetInstance().Initialize();
 
             var manageButton = new Button { Content = "工艺库管理", Margin = new Thickness(10), Padding = new Thickness(10, 5, 10, 5) };
-            manageButton.Click += (sender, e) => new ManagerPage().ShowDialog();
+            manageButton.Click += (sender, e) =>
+            {
+                var managerPage = new ManagerPage();
+                // 导入 bubbles ImportClick up to the window for the host to handle.
+                managerPage.AddHandler(TechnicLibraryPage.ImportClickEvent, new RoutedEventHandler((s, args) =>
+                    MessageBox.Show(((TechnicLibraryPage)args.Source).SelectedLayerParams, "SelectedLayerParams")));
+                managerPage.ShowDialog();
+            };
 
             var selectButton = new Button { Content = "选择工艺", Margin = new Thickness(10), Padding = new Thickness(10, 5, 10, 5) };
             selectButton.Click += (sender, e) =>

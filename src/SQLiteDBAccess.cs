@@ -42,13 +42,14 @@ namespace TechnicLibraryManager
             {
                 return;
             }
-            // This connection never applies the stored password, so it can only open a file that
-            // is unencrypted or readable without one.
+            // The file is opened with the current key and re-keyed; later opens use the new key.
             using (SQLiteConnection connection = new SQLiteConnection(CurrentConnectionString))
             {
+                SetConnectionPwd(connection, this.password);
                 connection.Open();
                 connection.ChangePassword(password);
             }
+            this.password = password;
         }
 
         #region Private
@@ -130,10 +131,12 @@ namespace TechnicLibraryManager
                 try
                 {
                     conn.Open();
-                    SQLiteDataAdapter command = new SQLiteDataAdapter(sql, conn);
-                    // Results always land in a table named "ds"; on error the DataSet comes back
-                    // with no tables rather than null.
-                    command.Fill(ds, "ds");
+                    using (SQLiteDataAdapter command = new SQLiteDataAdapter(sql, conn))
+                    {
+                        // Results always land in a table named "ds"; on error the DataSet comes
+                        // back with no tables rather than null.
+                        command.Fill(ds, "ds");
+                    }
                 }
                 catch (SQLiteException exception)
                 {
@@ -319,8 +322,8 @@ namespace TechnicLibraryManager
             {
                 connection.Open();
                 transaction = connection.BeginTransaction();
-                // Each item gets a fresh command; only the last one is disposed in finally, the
-                // earlier ones are left to the garbage collector.
+                // Each item gets a fresh command, disposed once it has run; finally disposes the
+                // one that was running when a statement failed.
                 foreach (QueryWithParams item in listCommand)
                 {
                     cmd = new SQLiteCommand();
@@ -329,6 +332,7 @@ namespace TechnicLibraryManager
                     PrepareCommand(cmd, connection, transaction, item.CommandText, parameters);
                     resultCount += cmd.ExecuteNonQuery();
                     cmd.Parameters.Clear();
+                    cmd.Dispose();
                 }
                 transaction.Commit();
                 return resultCount;
@@ -384,6 +388,7 @@ namespace TechnicLibraryManager
                         PrepareCommand(cmd, connection, transaction, item.CommandText, parameters);
                         resultCount += cmd.ExecuteNonQuery();
                         cmd.Parameters.Clear();
+                        cmd.Dispose();
                     }
                     transaction.Commit();
                     return resultCount;
@@ -402,6 +407,10 @@ namespace TechnicLibraryManager
                 }
                 finally
                 {
+                    if (null != cmd)
+                    {
+                        cmd.Dispose();
+                    }
                     attachCmd.Dispose();
                     connection.Close();
                     connection.Dispose();

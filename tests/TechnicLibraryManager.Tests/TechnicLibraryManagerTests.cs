@@ -48,6 +48,22 @@ namespace TechnicLibraryManager.Tests
         }
 
         [Fact]
+        public void SetPassword_KeysTheFile_AndLaterCallsAndReKeyingUseTheNewKey()
+        {
+            string file = TestLibrary.NewFolder() + "keyed.db3";
+            var db = new SQLiteDBAccess(file);
+            db.ExecuteSql("create table T(a)");
+
+            db.SetPassword("first");
+            Assert.Equal(1, db.ExecuteSql("insert into T values(1)"));
+            db.SetPassword("second");
+
+            Assert.Equal(1L, db.Query("select count(*) from T").Tables[0].Rows[0][0]);
+            Assert.Empty(new SQLiteDBAccess(file).Query("select count(*) from T").Tables);
+            Assert.Single(new SQLiteDBAccess(file, "second").Query("select count(*) from T").Tables);
+        }
+
+        [Fact]
         public void InsertTechnic_StoresTheMapRowAndLayers_AndRefusesTheSameTechnicAgain()
         {
             var dataTransfer = TestLibrary.Shared;

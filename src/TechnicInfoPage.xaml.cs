@@ -210,8 +210,11 @@ namespace TechnicLibraryManager
 
             double thickness = 0;
             // A value that fails to parse leaves thickness at 0. The stored value is taken as
-            // millimetres and shown in the current unit system.
+            // millimetres and shown in the current unit system; the shown value, used when the
+            // field is empty, is in that unit already and goes back to millimetres first.
             double.TryParse(param[2] == string.Empty ? technicInfoPage.txtMaterialThickness.Text : param[2], out thickness);
+            if (param[2] == string.Empty)
+                thickness = UnitService.SLUToMetric(thickness, "mm");
             technicInfoPage.txtMaterialThickness.Text = UnitService.MetricToSLU_Str(thickness, "mm");
 
             UpdateComboBoxSelectedIndex(technicInfoPage.cboProcessType, param[3]);//设置加工类型索引
@@ -225,9 +228,11 @@ namespace TechnicLibraryManager
                 technicInfoPage.cboJetType.Text = param[5];
 
             double diameter = 0;//枪头孔径不能为空
-            // The diameter is always rewritten through the unit conversion, so an empty or
-            // unparsable value shows as 0.
+            // The diameter is always rewritten through the unit conversion, so an unparsable
+            // value shows as 0. An empty field keeps the shown value, which is in display units.
             double.TryParse(string.IsNullOrEmpty(param[6]) ? technicInfoPage.cboJetDiameter.Text : param[6], out diameter);
+            if (string.IsNullOrEmpty(param[6]))
+                diameter = UnitService.SLUToMetric(diameter, "mm");
             technicInfoPage.cboJetDiameter.Text = UnitService.MetricToSLU_Str(diameter, "mm");//设置喷嘴孔径信息
 
             technicInfoPage.txtRemark.Text = param[7];
@@ -444,6 +449,11 @@ namespace TechnicLibraryManager
                     txtBox.Text = UnitService.MetricToSLU_Str(1, "mm");
                 }
             }
+            else
+            {
+                CustomMessageBox.ShowOK(Localizer.LS("TechnicInfo.ErrorType", "类型不匹配，请输入正确的数值。"), captionStr, Localizer.LS("UI.Sure", "确定"), "Error");
+                txtBox.Text = UnitService.MetricToSLU_Str(1, "mm");
+            }
         }
 
         /// <summary>
@@ -505,6 +515,8 @@ namespace TechnicLibraryManager
             string captionStr = Process.GetCurrentProcess().ProcessName;
             // The finally block rewrites the box on every path, including the early returns, so
             // invalid input is replaced with the 10 mm fallback, shown in the current unit.
+            // thickness is in that unit on every path, so it goes back to millimetres for the
+            // shared formatting.
             try
             {
                 if (string.IsNullOrWhiteSpace(txtBox.Text))
@@ -539,7 +551,7 @@ namespace TechnicLibraryManager
             }
             finally
             {
-                txtBox.Text = UnitService.MetricToSLU_Str(thickness, "mm");
+                txtBox.Text = UnitService.MetricToSLU_Str(UnitService.SLUToMetric(thickness, "mm"), "mm");
             }
         }
         #endregion
@@ -560,8 +572,10 @@ namespace TechnicLibraryManager
             if (e.Key == Key.Return || e.Key == Key.Escape)
             {
                 // Moving focus to the confirm button makes the edited field lose focus, which runs
-                // its validation. Enter does not click the button.
+                // its validation. Enter does not click the button. The flag is cleared after, in
+                // case no numeric box lost focus to consume it.
                 BtnConfirm.Focus();
+                escPressed = false;
             }
         }
 

@@ -18,9 +18,9 @@ namespace TechnicLibraryManager
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private void OnPropertyChanged(string properyName)
+        private void OnPropertyChanged(string propertyName)
         {
-            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(properyName));
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         public bool IsChecked

@@ -9,11 +9,11 @@ namespace TechnicLibraryManager
         // 属性变更事件
         public event PropertyChangedEventHandler PropertyChanged;
         // 属性变更通知方法
-        private void OnPropertyChanged(string properyName)
+        private void OnPropertyChanged(string propertyName)
         {
             // With no subscriber this call does nothing; the handler is read once, so one removed
             // meanwhile cannot cause a null call.
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(properyName));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
 

@@ -71,9 +71,9 @@ namespace TechnicLibraryManager
         // 属性变更事件
         public event PropertyChangedEventHandler PropertyChanged;
         // 属性变更通知方法
-        private void OnPropertyChanged(string properyName)
+        private void OnPropertyChanged(string propertyName)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(properyName));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

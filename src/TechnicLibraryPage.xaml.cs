@@ -535,17 +535,17 @@ namespace TechnicLibraryManager
         /// <param name="e">Click命令的参数</param>
         private void Restore_Click(object sender, RoutedEventArgs e)
         {
-            Window owenerWindow = UIHelper.GetOwnerWindow();
+            Window ownerWindow = UIHelper.GetOwnerWindow();
 
             // The restore dialog receives this page as an argument.
-            RestoreTechnicDialog dlg = new RestoreTechnicDialog(this) { Owner = owenerWindow };
+            RestoreTechnicDialog dlg = new RestoreTechnicDialog(this) { Owner = ownerWindow };
             dlg.ShowDialog();
         }
 
         private void ManageMaterial_Click(object sender, RoutedEventArgs e)
         {
-            Window owenerWindow = UIHelper.GetOwnerWindow();
-            MaterialManageDialog dlg = new MaterialManageDialog() { Owner = owenerWindow };
+            Window ownerWindow = UIHelper.GetOwnerWindow();
+            MaterialManageDialog dlg = new MaterialManageDialog() { Owner = ownerWindow };
             dlg.ShowDialog();
         }
 
@@ -713,18 +713,18 @@ namespace TechnicLibraryManager
                 this.popup.IsOpen = false;
                 this.popup = null;
             }
-            string filterProperyName = (sender as Button).Tag.ToString();
+            string filterPropertyName = (sender as Button).Tag.ToString();
             // Stored so the popup handlers know which filter list to read and write.
-            this.currentFilterPropertyName = filterProperyName;
-            PopupFilterList(sender, filterProperyName);
+            this.currentFilterPropertyName = filterPropertyName;
+            PopupFilterList(sender, filterPropertyName);
         }
 
         /// <summary>
         /// PopupFilter
         /// </summary>
         /// <param name="sender">控件对象</param>
-        /// <param name="filterProperyName">命名</param>
-        private void PopupFilterList(object sender, string filterProperyName)
+        /// <param name="filterPropertyName">命名</param>
+        private void PopupFilterList(object sender, string filterPropertyName)
         {
             UIElement element = sender as UIElement;
             // StaysOpen false closes the popup on an outside click without applying changes.
@@ -739,7 +739,7 @@ namespace TechnicLibraryManager
             var grid = CreatePopupGrid();
 
             // Create data grid which is showed in popup.
-            var dataGrid = CreatePopupDatagrid(filterProperyName);
+            var dataGrid = CreatePopupDatagrid(filterPropertyName);
 
             // Create confirm/cancel buttons which showed in popup.
             var cancelBtn = CreatePopupCancelButton();
@@ -829,9 +829,9 @@ namespace TechnicLibraryManager
         /// <summary>
         /// 创建Popup Datagrid
         /// </summary>
-        /// <param name="filterProperyName">过滤属性名</param>
+        /// <param name="filterPropertyName">过滤属性名</param>
         /// <returns></returns>
-        private DataGrid CreatePopupDatagrid(string filterProperyName)
+        private DataGrid CreatePopupDatagrid(string filterPropertyName)
         {
             DataGrid datagrid = new DataGrid();
 
@@ -876,7 +876,7 @@ namespace TechnicLibraryManager
             datagrid.Name = "dgrdFilter";
             // The popup edits a copy, so cancelling or closing the popup leaves the stored filter
             // untouched until confirm.
-            datagrid.ItemsSource = GetDeepCopyCollection(this.originFilterLists[filterProperyName]);
+            datagrid.ItemsSource = GetDeepCopyCollection(this.originFilterLists[filterPropertyName]);
             Grid.SetRow(datagrid, 0);
             return datagrid;
         }
@@ -1011,12 +1011,12 @@ namespace TechnicLibraryManager
             this.UpdateDatasource();
             // The stored list must be updated before the filter is set, because setting Filter
             // re-evaluates every row against originFilterLists at once.
-            ICollectionView ItemsCollection = CollectionViewSource.GetDefaultView(dgrdLayerTechnic.ItemsSource);
+            ICollectionView itemsCollection = CollectionViewSource.GetDefaultView(dgrdLayerTechnic.ItemsSource);
 
-            if (ItemsCollection != null && ItemsCollection.CanFilter)
+            if (itemsCollection != null && itemsCollection.CanFilter)
             {
                 //过滤规则附件.
-                ItemsCollection.Filter = this.OnFilterApplied;
+                itemsCollection.Filter = this.OnFilterApplied;
             }
 
             if (this.popup != null)

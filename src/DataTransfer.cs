@@ -236,72 +236,72 @@ namespace TechnicLibraryManager
 
         internal List<ImportViewModel> ParseBackupData(List<LayerTechnicMap> backupTechnics)
         {
-            var ImportViewModels = new List<ImportViewModel>();
-            foreach (var LayerTechnicMap in backupTechnics)
+            var importViewModels = new List<ImportViewModel>();
+            foreach (var backupTechnic in backupTechnics)
             {
                 Dictionary<Object, Object> technicInfos = new Dictionary<object, object>
                 {
-                    {"LaserPower",LayerTechnicMap.LaserPower},
-                    {"Material",LayerTechnicMap.Material},
-                    {"MaterialThickness",LayerTechnicMap.MaterialThickness},
-                    {"ProcessType",LayerTechnicMap.ProcessType},
-                    {"CutGas",LayerTechnicMap.CutGas},
-                    {"JetType",LayerTechnicMap.JetType},
-                    {"JetDiameter",LayerTechnicMap.JetDiameter},
-                    {"Remark",LayerTechnicMap.Remark}
+                    {"LaserPower",backupTechnic.LaserPower},
+                    {"Material",backupTechnic.Material},
+                    {"MaterialThickness",backupTechnic.MaterialThickness},
+                    {"ProcessType",backupTechnic.ProcessType},
+                    {"CutGas",backupTechnic.CutGas},
+                    {"JetType",backupTechnic.JetType},
+                    {"JetDiameter",backupTechnic.JetDiameter},
+                    {"Remark",backupTechnic.Remark}
                 };
 
                 // Each backup technic is checked against the local table using all eight key
                 // fields. The result decides whether restoring it overwrites or inserts.
                 var Repeat = CheckRepeatData(technicInfos);
 
-                var ImportViewModel = new ImportViewModel()
+                var importViewModel = new ImportViewModel()
                 {
-                    MapID = LayerTechnicMap.OID,
+                    MapID = backupTechnic.OID,
                     IsChecked = true,
-                    LaserPower = LayerTechnicMap.LaserPower,
-                    Material = LayerTechnicMap.Material,
-                    MaterialThickness = LayerTechnicMap.MaterialThickness,
-                    ProcessType = LayerTechnicMap.ProcessType,
-                    CutGas = LayerTechnicMap.CutGas,
-                    JetType = LayerTechnicMap.JetType,
-                    JetDiameter = LayerTechnicMap.JetDiameter,
-                    Remark = LayerTechnicMap.Remark,
+                    LaserPower = backupTechnic.LaserPower,
+                    Material = backupTechnic.Material,
+                    MaterialThickness = backupTechnic.MaterialThickness,
+                    ProcessType = backupTechnic.ProcessType,
+                    CutGas = backupTechnic.CutGas,
+                    JetType = backupTechnic.JetType,
+                    JetDiameter = backupTechnic.JetDiameter,
+                    Remark = backupTechnic.Remark,
                     TechnicInfo = string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}{7}",
-                        LayerTechnicMap.LaserPower,
-                        LayerTechnicMap.Material,
-                        LayerTechnicMap.MaterialThickness,
-                        LayerTechnicMap.ProcessType,
-                        LayerTechnicMap.CutGas,
-                        LayerTechnicMap.JetType,
-                        LayerTechnicMap.JetDiameter,
-                        LayerTechnicMap.Remark==string.Empty?"": ("-"+LayerTechnicMap.Remark)),
+                        backupTechnic.LaserPower,
+                        backupTechnic.Material,
+                        backupTechnic.MaterialThickness,
+                        backupTechnic.ProcessType,
+                        backupTechnic.CutGas,
+                        backupTechnic.JetType,
+                        backupTechnic.JetDiameter,
+                        backupTechnic.Remark==string.Empty?"": ("-"+backupTechnic.Remark)),
                     ParseResult = Repeat? Localizer.LS("UI.RepeatTechnic","工艺冲突") :Localizer.LS("UI.Success","成功"),
                     ImportStatus =Localizer.LS("UI.NotRestored","未还原")
                 };
 
-                ImportViewModels.Add(ImportViewModel);
+                importViewModels.Add(importViewModel);
             }
-            return ImportViewModels;
+            return importViewModels;
         }
 
         internal int RestoreBackupData(string backUpFilePath, string conflictSolution, List<ImportViewModel> importViewModels)
         {
             var importedResult = 0;
             //获得不同状态的工艺
-            var GroupBys = from ImportViewModel in importViewModels group ImportViewModel by ImportViewModel.ParseResult;
-            foreach (var GroupBy in GroupBys)
+            var groups = from importViewModel in importViewModels group importViewModel by importViewModel.ParseResult;
+            foreach (var group in groups)
             {
                 // Groups are keyed by the localized ParseResult text. Any result other than the
                 // localized success text counts as a conflict, so the same Localizer keys must be
                 // used here as in ParseBackupData.
-                var repeat = GroupBy.Key == Localizer.LS("UI.Success","成功") ? false : true;
+                var repeat = group.Key == Localizer.LS("UI.Success","成功") ? false : true;
                 //跳过重复
                 if (repeat && conflictSolution == "Skip")
                 {
                     continue;
                 }
-                foreach (ImportViewModel vm in GroupBy)
+                foreach (ImportViewModel vm in group)
                 {
                     try
                     {

@@ -124,11 +124,11 @@ namespace TechnicLibraryManager
 
             txtFilePath.Text = backupFilePath;
 
-            string FuncName = Process.GetCurrentProcess().ProcessName;
+            string caption = Process.GetCurrentProcess().ProcessName;
             bool checkValidity = DataTransfer.GetInstance().CheckDataBaseValidity(backupFilePath);
             if (!checkValidity)
             {
-                CustomMessageBox.ShowOK(Localizer.LS("UI.InvalidBackupFile", "请选择有效的工艺备份文件！"), FuncName,
+                CustomMessageBox.ShowOK(Localizer.LS("UI.InvalidBackupFile", "请选择有效的工艺备份文件！"), caption,
                                         Localizer.LS("UI.Sure", "确定"), "Error");
                 return;
             }
@@ -147,7 +147,7 @@ namespace TechnicLibraryManager
             // A null result and an empty list are both reported as a file with no technics.
             if (backupTechnics == null || backupTechnics.Count == 0)
             {
-                CustomMessageBox.ShowOK(Localizer.LS("UI.EmptyBackupFile", "备份文件中没有包含工艺！"), FuncName,
+                CustomMessageBox.ShowOK(Localizer.LS("UI.EmptyBackupFile", "备份文件中没有包含工艺！"), caption,
                                         Localizer.LS("UI.Sure", "确定"), "Error");
                 return;
             }

@@ -77,8 +77,8 @@ namespace TechnicLibraryManager
                 }
                 // Only the text before any ';' is treated as the file path, so extra keywords
                 // after it survive the rewrite.
-                string[] reckonContent = splitString[1].Split(';');
-                FileInfo fInfo = new FileInfo(reckonContent[0]);
+                string[] dataSourceParts = splitString[1].Split(';');
+                FileInfo fInfo = new FileInfo(dataSourceParts[0]);
                 // Missing folders and an empty file are created up front so the first open never
                 // fails for lack of a file.
                 if (fInfo.Directory != null && (!fInfo.Directory.Exists))
@@ -93,7 +93,7 @@ namespace TechnicLibraryManager
                 }
                 // Swapping in the full path pins the database to the file resolved now, even if
                 // the working directory changes later.
-                string replaceStr = splitString[1].Replace(reckonContent[0], fInfo.FullName);
+                string replaceStr = splitString[1].Replace(dataSourceParts[0], fInfo.FullName);
                 currentConnectionString = splitString[0] + "=" + replaceStr;
                 return currentConnectionString;
             }
@@ -131,11 +131,11 @@ namespace TechnicLibraryManager
                 try
                 {
                     conn.Open();
-                    using (SQLiteDataAdapter command = new SQLiteDataAdapter(sql, conn))
+                    using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(sql, conn))
                     {
                         // Results always land in a table named "ds"; on error the DataSet comes
                         // back with no tables rather than null.
-                        command.Fill(ds, "ds");
+                        adapter.Fill(ds, "ds");
                     }
                 }
                 catch (SQLiteException exception)

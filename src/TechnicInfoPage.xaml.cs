@@ -120,14 +120,14 @@ namespace TechnicLibraryManager
                 nozzleCategories.Add(new NozzleCategory { NozzleType = group.Key, Name = group.First().Name });
             }
 
-            foreach (IGrouping<string, NozzleInfo> rs in nozzleInfos.GroupBy(x => x.NozzleType))
+            foreach (IGrouping<string, NozzleInfo> group in nozzleInfos.GroupBy(x => x.NozzleType))
             {
-                if (!nozzleInfoCollection.ContainsKey(rs.Key)) nozzleInfoCollection.Add(rs.Key, new List<NozzleInfo>());
+                if (!nozzleInfoCollection.ContainsKey(group.Key)) nozzleInfoCollection.Add(group.Key, new List<NozzleInfo>());
                 // Diameters of each type are kept in ascending order, so selecting index 0 picks
                 // the smallest.
-                rs.ToList().OrderBy(n => n.NozzleDiameter).ToList().ForEach(n =>
+                group.ToList().OrderBy(n => n.NozzleDiameter).ToList().ForEach(n =>
                 {
-                    this.nozzleInfoCollection[rs.Key].Add(n);
+                    this.nozzleInfoCollection[group.Key].Add(n);
                 });
             }
 
@@ -321,7 +321,7 @@ namespace TechnicLibraryManager
         /// </summary>
         public static readonly RoutedEvent ConfirmClickEvent = EventManager.RegisterRoutedEvent("ConfirmClick", RoutingStrategy.Bubble, typeof(EventHandler<RoutedEventArgs>), typeof(TechnicInfoPage));
 
-        protected void OnEditClickEvent()
+        protected void OnConfirmClickEvent()
         {
             RoutedEventArgs newEventArgs = new RoutedEventArgs(TechnicInfoPage.ConfirmClickEvent, this);
             RaiseEvent(newEventArgs);
@@ -366,7 +366,7 @@ namespace TechnicLibraryManager
             TechnicInfoDic.Add("JetDiameter", JetDiameter);
             TechnicInfoDic.Add("Remark", Remark);
 
-            OnEditClickEvent();
+            OnConfirmClickEvent();
         }
 
         /// <summary>
@@ -626,11 +626,11 @@ namespace TechnicLibraryManager
             if (!(cboJetType.SelectedItem is NozzleCategory))
                 return;
 
-            NozzleCategory nzl = cboJetType.SelectedItem as NozzleCategory;
+            NozzleCategory nozzleCategory = cboJetType.SelectedItem as NozzleCategory;
 
             // A type with no diameter list leaves the diameter box without items, and nothing is
             // selected.
-            cboJetDiameter.ItemsSource = nozzleInfoCollection.ContainsKey(nzl.NozzleType) ? nozzleInfoCollection[nzl.NozzleType] : null;
+            cboJetDiameter.ItemsSource = nozzleInfoCollection.ContainsKey(nozzleCategory.NozzleType) ? nozzleInfoCollection[nozzleCategory.NozzleType] : null;
 
             if (cboJetDiameter.Items.Count > 0)
                 cboJetDiameter.SelectedIndex = 0;

@@ -246,9 +246,9 @@ namespace TechnicLibraryManager
                     return string.Empty;
                 }
                 StringBuilder sb = new StringBuilder();
-                var mapIndex = this.dgrdLayerTechnic.SelectedItem as ViewModel;
+                var selectedTechnic = this.dgrdLayerTechnic.SelectedItem as ViewModel;
 
-                DataSet selectedLayerParamSet = DataTransfer.GetInstance().GetSelectedLayerTechnics(mapIndex.OID);
+                DataSet selectedLayerParamSet = DataTransfer.GetInstance().GetSelectedLayerTechnics(selectedTechnic.OID);
                 if (selectedLayerParamSet == null || selectedLayerParamSet.Tables[0].Rows.Count == 0)
                 {
                     return string.Empty;

@@ -998,7 +998,7 @@ namespace TechnicLibraryManager
             {
                 var param = new QueryWithParams()
                 {
-                    CommandText = string.Format("delete from LayerTechnicMap where OID=@OID;"), //借助级联删除
+                    CommandText = "delete from LayerTechnicMap where OID=@OID;", //借助级联删除
                     Parameters = new Dictionary<string, object> { { "@OID", ids[i] } }
                 };
                 queryWithParams.Add(param);

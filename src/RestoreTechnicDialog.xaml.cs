@@ -45,7 +45,7 @@ namespace TechnicLibraryManager
                 // The value is read through Dispatcher.Invoke so this getter also works when
                 // called off the UI thread, as it is from the WaitingDialog action in
                 // BtnRestore_Click.
-                Dispatcher.Invoke((Action)(() => { backupFilePath = GetBackupFilePath(); }));
+                Dispatcher.Invoke(() => { backupFilePath = GetBackupFilePath(); });
 
                 return backupFilePath;
             }
@@ -72,7 +72,7 @@ namespace TechnicLibraryManager
                 // The combo box is read on the UI thread for the same reason as BackupFilePath.
                 // Index 0 ("跳过") maps to "Skip". Any other index, including -1 with nothing
                 // selected, maps to "Cover".
-                Dispatcher.Invoke((Action)(() => { currentIdx = GetConflictSolution(); }));
+                Dispatcher.Invoke(() => { currentIdx = GetConflictSolution(); });
 
                 //选0则为跳过，否则为覆盖
                 switch (currentIdx)

@@ -155,7 +155,7 @@ namespace TechnicLibraryManager
         /// </summary>
         public int TriggerAction
         {
-            get { return Convert.ToInt32(GetValue(TriggerActionProperty).ToString()); }
+            get { return (int)GetValue(TriggerActionProperty); }
             set { SetValue(TriggerActionProperty, value); }
         }
 
@@ -491,7 +491,7 @@ namespace TechnicLibraryManager
             }
             else
             {
-                CustomMessageBox.ShowOK(string.Format(Localizer.LS("TechnicInfo.ErrorType", "类型不匹配，请输入正确的数值。")), captionStr, Localizer.LS("UI.Sure", "确定"), "Error");
+                CustomMessageBox.ShowOK(Localizer.LS("TechnicInfo.ErrorType", "类型不匹配，请输入正确的数值。"), captionStr, Localizer.LS("UI.Sure", "确定"), "Error");
                 txtBox.Text = "500";
                 return;
             }
@@ -542,7 +542,7 @@ namespace TechnicLibraryManager
                 }
                 else
                 {
-                    CustomMessageBox.ShowOK(string.Format(Localizer.LS("TechnicInfo.ErrorType", "类型不匹配，请输入正确的数值。")), captionStr, Localizer.LS("UI.Sure", "确定"), "Error");
+                    CustomMessageBox.ShowOK(Localizer.LS("TechnicInfo.ErrorType", "类型不匹配，请输入正确的数值。"), captionStr, Localizer.LS("UI.Sure", "确定"), "Error");
                     // In unit system 1 the 10 mm fallback is converted. Otherwise 10.0 is used as
                     // it stands.
                     thickness = UnitService.UnitSystem == 1 ? UnitService.MetricToSLU(10, "mm") : 10.0;
